@@ -3,22 +3,27 @@ internal partial class Module {
     /// These externs are implemented in unmanaged code. PreserveSig passes each return value
     /// straight through, and SuppressUnmanagedCodeSecurity skips the per-call security stack walk.
     /// </summary>
+    [System.Runtime.InteropServices.DllImport("native")]
     [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurityAttribute()]
     public static unsafe extern uint strlen(sbyte* p0);
 
+    [System.Runtime.InteropServices.DllImport("native")]
     [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurityAttribute()]
     public static unsafe extern void* memmove(void* p0, void* p1, uint p2);
 
+    [System.Runtime.InteropServices.DllImport("native")]
     [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurityAttribute()]
     public static unsafe extern int _DllMainCRTStartup(void* p0, uint p1, void* p2);
 
+    [System.Runtime.InteropServices.DllImport("native")]
     [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurityAttribute()]
     public static extern void Sleep(uint p0);
 
+    [System.Runtime.InteropServices.DllImport("native")]
     [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurityAttribute()]
     public static unsafe extern int InterlockedExchange(int* p0, int p1);
@@ -27,14 +32,17 @@ internal partial class Module {
     [System.Security.SuppressUnmanagedCodeSecurityAttribute()]
     public static extern uint GetCurrentThreadId();
 
+    [System.Runtime.InteropServices.DllImport("native")]
     [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurityAttribute()]
     public static unsafe extern int ClientToScreen(HWND__* p0, tagPOINT* p1);
 
+    [System.Runtime.InteropServices.DllImport("native")]
     [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurityAttribute()]
     public static unsafe extern int GetClientRect(HWND__* p0, tagRECT* p1);
 
+    [System.Runtime.InteropServices.DllImport("native")]
     [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurityAttribute()]
     public static unsafe extern void delete(void* p0);
@@ -43,6 +51,7 @@ internal partial class Module {
     /// Returns a block of p0 bytes, which UpdateRadar and the string helpers later release with
     /// delete.
     /// </summary>
+    [System.Runtime.InteropServices.DllImport("native")]
     [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
     [System.Security.SuppressUnmanagedCodeSecurityAttribute()]
     public static unsafe extern void* @new(uint p0);
@@ -175,6 +184,102 @@ internal partial class Module {
         // destination and std.h pointer.
         std._Nonscalar_ptr_iterator_tag category = default(std._Nonscalar_ptr_iterator_tag);
         return bi(_First, _Last, _Dest, _Al, category);
+    }
+
+    /// <summary>
+    /// Copy-constructs e from right: a block of its own from new holds copies of right's items,
+    /// and first, last and end are written as 32-bit values at offsets 4, 8 and 12. An empty right
+    /// leaves all three zero and allocates nothing.
+    /// </summary>
+    public static unsafe std.d* ax(std.d* e, std.d* right) {
+        std.d.const_iterator first;
+        std.d.const_iterator last;
+        *(int*)&first = *(int*)((byte*)right + 4);
+        *(int*)&last = *(int*)((byte*)right + 8);
+        uint size = (uint)(*(int*)&last - *(int*)&first);
+        *(int*)((byte*)e + 4) = 0;
+        *(int*)((byte*)e + 8) = 0;
+        *(int*)((byte*)e + 12) = 0;
+        if (size != 0u) {
+            RadarItem* block = (RadarItem*)@new(size);
+            *(int*)((byte*)e + 4) = (int)block;
+            RadarItem* end = VectorUninitializedCopy(e, first, last, block);
+            *(int*)((byte*)e + 8) = (int)end;
+            *(int*)((byte*)e + 12) = (int)end;
+        }
+
+        return e;
+    }
+
+    public static unsafe RadarItem* bi(std.d.const_iterator _First, std.d.const_iterator _Last, RadarItem* _Dest, std.h* _Al, std._Nonscalar_ptr_iterator_tag _Cat) {
+        for (RadarItem* item = (RadarItem*)*(int*)&_First; item != (RadarItem*)*(int*)&_Last; item++) {
+            *_Dest = *item;
+            _Dest++;
+        }
+
+        return _Dest;
+    }
+
+    /// <summary>
+    /// Assigns count chars from ptr: inline below 16, else in a block from new whose capacity is
+    /// kept at offset 24 for StringData. The size goes to offset 20 and a zero after the text.
+    /// </summary>
+    public static unsafe std.b* ay(std.b* e, sbyte* ptr, uint count) {
+        sbyte* text = (sbyte*)((byte*)e + 4);
+        if (16u <= count) {
+            text = (sbyte*)@new(count + 1u);
+            memmove(text, ptr, count);
+        }
+
+        StringTidy(e);
+        if (16u <= count) {
+            *(int*)((byte*)e + 4) = (int)text;
+            *(int*)((byte*)e + 24) = (int)count;
+        }
+        else {
+            memmove(text, ptr, count);
+        }
+
+        *(int*)((byte*)e + 20) = (int)count;
+        text[count] = 0;
+        return e;
+    }
+
+    private static int __lock_handle;
+    private static uint __started;
+
+    public static int __crt_dll_initialize() {
+        return CrtDllMain(1u);
+    }
+
+    public static int __crt_dll_terminate() {
+        return CrtDllMain(0u);
+    }
+
+    /// <summary>
+    /// Runs the C runtime's start-up (reason 1, DLL_PROCESS_ATTACH) once, and its shut-down
+    /// (reason 0, DLL_PROCESS_DETACH) once after a start-up, under a spin lock. A call that has
+    /// nothing to run returns 1.
+    /// </summary>
+    private static unsafe int CrtDllMain(uint reason) {
+        int result = 1;
+        fixed (int* lockHandle = &__lock_handle) {
+            while (InterlockedExchange(lockHandle, 1) != 0) {
+                Sleep(0u);
+            }
+
+            try {
+                if (__started != reason) {
+                    result = _DllMainCRTStartup((void*)System.Runtime.InteropServices.Marshal.GetHINSTANCE(typeof(Module).Module), reason, null);
+                    __started = reason;
+                }
+            }
+            finally {
+                InterlockedExchange(lockHandle, 0);
+            }
+        }
+
+        return result;
     }
 
 }
