@@ -167,7 +167,7 @@ namespace Radar
         }
         /// <summary>
         /// Rebuilds the bitmap, the background brush and the overlay hit area at the current client
-        /// size. The height excludes the status bar only while it is visible, so overlay mode gets
+        /// size. The height excludes the status bar outside overlay mode, so overlay mode gets
         /// the full area. A zero width or height, for example when minimized, keeps the previous
         /// bitmap.
         /// </summary>
@@ -176,7 +176,7 @@ namespace Radar
             int cx, cy;
 
             cx = this.ClientRectangle.Width;
-            cy = this.ClientRectangle.Height - (statusBar.Visible?statusBar.Height : 0);
+            cy = this.ClientRectangle.Height - (m_overlay ? 0 : statusBar.Height);
 
             if (cx > 0 && cy > 0)
             {
