@@ -167,9 +167,9 @@ namespace Radar
         }
         /// <summary>
         /// Rebuilds the bitmap, the background brush and the overlay hit area at the current client
-        /// size. The height excludes the status bar outside overlay mode, so overlay mode gets
-        /// the full area. A zero width or height, for example when minimized, keeps the previous
-        /// bitmap.
+        /// size, releasing the ones it replaces. The height excludes the status bar outside overlay
+        /// mode, so overlay mode gets the full area. A zero width or height, for example when
+        /// minimized, keeps the previous bitmap.
         /// </summary>
         private void InitRadar()
         {
@@ -180,10 +180,12 @@ namespace Radar
 
             if (cx > 0 && cy > 0)
             {
+                if (m_bmp != null) m_bmp.Dispose();
                 m_bmp = new System.Drawing.Bitmap(cx, cy);
 
                 Rectangle brushRect = new Rectangle(0, 0, cx, cy);
 
+                if (m_brushBack != null) m_brushBack.Dispose();
                 m_brushBack = new LinearGradientBrush(brushRect,
                     Const.GradientStartColor, Const.GradientEndColor,
                     Const.GradientAngle);
