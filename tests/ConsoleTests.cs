@@ -160,8 +160,11 @@ namespace Radar.Tests
             Shown(form => host.Location = new Point(60, 20));
             Point[] corner = Shown(form =>
             {
+                // PointToScreen asks the X server, so the host's move has reached it before
+                // WindowPosChanged asks too.
+                Point expected = host.PointToScreen(new Point(320, 0));
                 Console.WindowPosChanged(Parent);
-                Point[] found = { host.PointToScreen(new Point(320, 0)), form.Location };
+                Point[] found = { expected, form.Location };
                 ClickOverlayMessage(form);
                 return found;
             });
