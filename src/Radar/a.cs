@@ -167,9 +167,10 @@ namespace Radar
         }
         /// <summary>
         /// Rebuilds the bitmap, the background brush and the overlay hit area at the current client
-        /// size, releasing the ones it replaces. The height excludes the status bar outside overlay
-        /// mode, so overlay mode gets the full area. A zero width or height, for example when
-        /// minimized, keeps the previous bitmap.
+        /// size. The height excludes the status bar outside overlay mode, so overlay mode gets
+        /// the full area. A zero width or height, for example when minimized, keeps the previous
+        /// bitmap.
+        /// The bitmap and brush that it replaces are released.
         /// </summary>
         private void InitRadar()
         {
