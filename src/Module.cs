@@ -158,8 +158,8 @@ internal partial class Module {
     }
 
     /// <summary>
-    /// Sets the empty inline state first so that ay starts from a valid empty string. strlen counts
-    /// up to the terminating zero, so _Ptr must point at zero-terminated text.
+    /// Sets the empty inline state first so that StringAssign starts from a valid empty string.
+    /// strlen counts up to the terminating zero, so _Ptr must point at zero-terminated text.
     /// </summary>
     [System.Runtime.CompilerServices.SpecialNameAttribute()]
     public static unsafe std.b* StringConstruct(std.b* e, sbyte* _Ptr) {
@@ -167,7 +167,7 @@ internal partial class Module {
         *(int*)((byte*)e + 20) = 0;
         *(sbyte*)((byte*)e + 4) = 0;
         uint length = strlen(_Ptr);
-        ay(e, _Ptr, length);
+        StringAssign(e, _Ptr, length);
         return e;
     }
 
@@ -180,10 +180,10 @@ internal partial class Module {
     }
 
     public static unsafe RadarItem* UninitializedCopy(std.d.const_iterator _First, std.d.const_iterator _Last, RadarItem* _Dest, std.h* _Al) {
-        // A default tag value, created here only to be handed on to bi along with the range,
-        // destination and std.h pointer.
+        // A default tag value, created here only to be handed on to UninitializedCopyNonscalar
+        // along with the range, destination and std.h pointer.
         std._Nonscalar_ptr_iterator_tag category = default(std._Nonscalar_ptr_iterator_tag);
-        return bi(_First, _Last, _Dest, _Al, category);
+        return UninitializedCopyNonscalar(_First, _Last, _Dest, _Al, category);
     }
 
     /// <summary>
@@ -191,7 +191,7 @@ internal partial class Module {
     /// and first, last and end are written as 32-bit values at offsets 4, 8 and 12. An empty right
     /// leaves all three zero and allocates nothing.
     /// </summary>
-    public static unsafe std.d* ax(std.d* e, std.d* right) {
+    public static unsafe std.d* VectorConstruct(std.d* e, std.d* right) {
         std.d.const_iterator first;
         std.d.const_iterator last;
         *(int*)&first = *(int*)((byte*)right + 4);
@@ -211,7 +211,7 @@ internal partial class Module {
         return e;
     }
 
-    public static unsafe RadarItem* bi(std.d.const_iterator _First, std.d.const_iterator _Last, RadarItem* _Dest, std.h* _Al, std._Nonscalar_ptr_iterator_tag _Cat) {
+    public static unsafe RadarItem* UninitializedCopyNonscalar(std.d.const_iterator _First, std.d.const_iterator _Last, RadarItem* _Dest, std.h* _Al, std._Nonscalar_ptr_iterator_tag _Cat) {
         for (RadarItem* item = (RadarItem*)*(int*)&_First; item != (RadarItem*)*(int*)&_Last; item++) {
             *_Dest = *item;
             _Dest++;
@@ -224,7 +224,7 @@ internal partial class Module {
     /// Assigns count chars from ptr: inline below 16, else in a block from new whose capacity is
     /// kept at offset 24 for StringData. The size goes to offset 20 and a zero after the text.
     /// </summary>
-    public static unsafe std.b* ay(std.b* e, sbyte* ptr, uint count) {
+    public static unsafe std.b* StringAssign(std.b* e, sbyte* ptr, uint count) {
         sbyte* text = (sbyte*)((byte*)e + 4);
         if (16u <= count) {
             text = (sbyte*)@new(count + 1u);

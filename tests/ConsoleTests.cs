@@ -216,7 +216,7 @@ namespace Radar.Tests
         {
             ItemVector* source = Vector(1, 2, 3, 4, 5, 6);
             std.d* copy = (std.d*)Module.@new(16u);
-            Module.ax(copy, (std.d*)source);
+            Module.VectorConstruct(copy, (std.d*)source);
             RadarItem* first = (RadarItem*)*(int*)((byte*)copy + 4);
             Assert.NotEqual((int)first, *(int*)((byte*)source + 4));
             Assert.Equal(new[] { 1, 2, 3, 4, 5, 6, 3, 3 }, new[] { first[0].x, first[0].y, first[1].x, first[1].y, first[2].x, first[2].y,
@@ -225,7 +225,7 @@ namespace Radar.Tests
             Module.VectorTidy(copy);
 
             ItemVector* empty = Vector();
-            Module.ax(copy, (std.d*)empty);
+            Module.VectorConstruct(copy, (std.d*)empty);
             Assert.Equal(new[] { 0, 0, 0 }, new[] { *(int*)((byte*)copy + 4), *(int*)((byte*)copy + 8), *(int*)((byte*)copy + 12) });
             Free(empty);
             Module.delete(copy);

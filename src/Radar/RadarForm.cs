@@ -113,20 +113,20 @@ namespace Radar
 
             if (items != null)
             {
-                // A 16-byte block is allocated, and ax fills it from items only when the
-                // allocation returned non-null.
+                // A 16-byte block is allocated, and VectorConstruct fills it from items only when
+                // the allocation returned non-null.
                 ItemVector* copy = (ItemVector*)Module.@new(16u);
                 bool constructed = false;
                 try
                 {
                     if (copy != null)
-                        Module.ax((std.d*)copy, (std.d*)items);
+                        Module.VectorConstruct((std.d*)copy, (std.d*)items);
                     constructed = true;
                 }
                 finally
                 {
-                    // If ax throws, constructed stays false and the block is freed here. m_items
-                    // was already set to null above, so no freed pointer is kept.
+                    // If VectorConstruct throws, constructed stays false and the block is freed here.
+                    // m_items was already set to null above, so no freed pointer is kept.
                     if (!constructed)
                         Module.delete((void*)copy);
                 }
