@@ -111,7 +111,7 @@ internal partial class Module {
     /// and separate-block cases are handled alike.
     /// </summary>
     public static unsafe sbyte* LogicErrorWhat(std.logic_error* e) {
-        return StringData((std.b*)((byte*)e + 12));
+        return StringData((std.basic_string*)((byte*)e + 12));
     }
 
     /// <summary>
@@ -119,7 +119,7 @@ internal partial class Module {
     /// and that block is freed. The reset writes 15 to offset 24, which is below the 16 threshold,
     /// so StringData then reads inline, and the zero at offset 4 makes that inline text empty.
     /// </summary>
-    public static unsafe void StringTidy(std.b* e) {
+    public static unsafe void StringTidy(std.basic_string* e) {
         if (16u <= *(uint*)((byte*)e + 24)) {
             delete((void*)*(int*)((byte*)e + 4));
         }
@@ -133,7 +133,7 @@ internal partial class Module {
     /// For example, a value of 15 at offset 24 returns e+4 itself, while 31 returns the address
     /// stored at e+4. Addresses are read as 32-bit values, so this holds only in a 32-bit process.
     /// </summary>
-    public static unsafe sbyte* StringData(std.b* e) {
+    public static unsafe sbyte* StringData(std.basic_string* e) {
         if (16u <= *(uint*)((byte*)e + 24)) {
             return (sbyte*)*(int*)((byte*)e + 4);
         }
@@ -146,7 +146,7 @@ internal partial class Module {
     /// offsets 4, 8 and 12 afterwards means a second call frees nothing. All three offsets fall
     /// inside the 16-byte object that UpdateRadar allocates.
     /// </summary>
-    public static unsafe void VectorTidy(std.d* e) {
+    public static unsafe void VectorTidy(std.vector* e) {
         uint first = *(uint*)((byte*)e + 4);
         if (first != 0u) {
             delete((void*)first);
@@ -162,7 +162,7 @@ internal partial class Module {
     /// strlen counts up to the terminating zero, so _Ptr must point at zero-terminated text.
     /// </summary>
     [System.Runtime.CompilerServices.SpecialNameAttribute()]
-    public static unsafe std.b* StringConstruct(std.b* e, sbyte* _Ptr) {
+    public static unsafe std.basic_string* StringConstruct(std.basic_string* e, sbyte* _Ptr) {
         *(int*)((byte*)e + 24) = 15;
         *(int*)((byte*)e + 20) = 0;
         *(sbyte*)((byte*)e + 4) = 0;
@@ -172,16 +172,16 @@ internal partial class Module {
     }
 
     /// <summary>
-    /// Passes the vector pointer itself as the std.h argument and returns whatever
+    /// Passes the vector pointer itself as the std.allocator argument and returns whatever
     /// UninitializedCopy returns.
     /// </summary>
-    public static unsafe RadarItem* VectorUninitializedCopy(std.d* e, std.d.const_iterator _First, std.d.const_iterator _Last, RadarItem* _Ptr) {
-        return UninitializedCopy(_First, _Last, _Ptr, (std.h*)e);
+    public static unsafe RadarItem* VectorUninitializedCopy(std.vector* e, std.vector.const_iterator _First, std.vector.const_iterator _Last, RadarItem* _Ptr) {
+        return UninitializedCopy(_First, _Last, _Ptr, (std.allocator*)e);
     }
 
-    public static unsafe RadarItem* UninitializedCopy(std.d.const_iterator _First, std.d.const_iterator _Last, RadarItem* _Dest, std.h* _Al) {
+    public static unsafe RadarItem* UninitializedCopy(std.vector.const_iterator _First, std.vector.const_iterator _Last, RadarItem* _Dest, std.allocator* _Al) {
         // A default tag value, created here only to be handed on to UninitializedCopyNonscalar
-        // along with the range, destination and std.h pointer.
+        // along with the range, destination and std.allocator pointer.
         std._Nonscalar_ptr_iterator_tag category = default(std._Nonscalar_ptr_iterator_tag);
         return UninitializedCopyNonscalar(_First, _Last, _Dest, _Al, category);
     }
@@ -191,9 +191,9 @@ internal partial class Module {
     /// and first, last and end are written as 32-bit values at offsets 4, 8 and 12. An empty right
     /// leaves all three zero and allocates nothing.
     /// </summary>
-    public static unsafe std.d* VectorConstruct(std.d* e, std.d* right) {
-        std.d.const_iterator first;
-        std.d.const_iterator last;
+    public static unsafe std.vector* VectorConstruct(std.vector* e, std.vector* right) {
+        std.vector.const_iterator first;
+        std.vector.const_iterator last;
         *(int*)&first = *(int*)((byte*)right + 4);
         *(int*)&last = *(int*)((byte*)right + 8);
         uint size = (uint)(*(int*)&last - *(int*)&first);
@@ -211,7 +211,7 @@ internal partial class Module {
         return e;
     }
 
-    public static unsafe RadarItem* UninitializedCopyNonscalar(std.d.const_iterator _First, std.d.const_iterator _Last, RadarItem* _Dest, std.h* _Al, std._Nonscalar_ptr_iterator_tag _Cat) {
+    public static unsafe RadarItem* UninitializedCopyNonscalar(std.vector.const_iterator _First, std.vector.const_iterator _Last, RadarItem* _Dest, std.allocator* _Al, std._Nonscalar_ptr_iterator_tag _Cat) {
         for (RadarItem* item = (RadarItem*)*(int*)&_First; item != (RadarItem*)*(int*)&_Last; item++) {
             *_Dest = *item;
             _Dest++;
@@ -224,7 +224,7 @@ internal partial class Module {
     /// Assigns count chars from ptr: inline below 16, else in a block from new whose capacity is
     /// kept at offset 24 for StringData. The size goes to offset 20 and a zero after the text.
     /// </summary>
-    public static unsafe std.b* StringAssign(std.b* e, sbyte* ptr, uint count) {
+    public static unsafe std.basic_string* StringAssign(std.basic_string* e, sbyte* ptr, uint count) {
         sbyte* text = (sbyte*)((byte*)e + 4);
         if (16u <= count) {
             text = (sbyte*)@new(count + 1u);

@@ -27,7 +27,7 @@ public struct RadarItem {
 }
 
 /// <summary>
-/// The host's vector of RadarItem, laid out as std.d.
+/// The host's vector of RadarItem, laid out as std.vector.
 /// </summary>
 [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential, Size = 16)]
 public struct ItemVector {
@@ -47,18 +47,18 @@ namespace std {
     }
 
     [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential, Size = 28)]
-    internal struct b {
+    internal struct basic_string {
     }
 
     [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential, Size = 16)]
-    internal struct d {
+    internal struct vector {
         [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential, Size = 4)]
         internal struct const_iterator {
         }
     }
 
     [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential, Size = 1)]
-    internal struct h {
+    internal struct allocator {
     }
 
     [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential, Size = 40)]

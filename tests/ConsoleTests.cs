@@ -80,7 +80,7 @@ namespace Radar.Tests
 
         static void Free(ItemVector* vector)
         {
-            Module.VectorTidy((std.d*)vector);
+            Module.VectorTidy((std.vector*)vector);
             Module.delete(vector);
         }
 
@@ -215,8 +215,8 @@ namespace Radar.Tests
         public void VectorCopyTakesEveryItemAndAnEmptyVectorStaysEmpty()
         {
             ItemVector* source = Vector(1, 2, 3, 4, 5, 6);
-            std.d* copy = (std.d*)Module.@new(16u);
-            Module.VectorConstruct(copy, (std.d*)source);
+            std.vector* copy = (std.vector*)Module.@new(16u);
+            Module.VectorConstruct(copy, (std.vector*)source);
             RadarItem* first = (RadarItem*)*(int*)((byte*)copy + 4);
             Assert.NotEqual((int)first, *(int*)((byte*)source + 4));
             Assert.Equal(new[] { 1, 2, 3, 4, 5, 6, 3, 3 }, new[] { first[0].x, first[0].y, first[1].x, first[1].y, first[2].x, first[2].y,
@@ -225,7 +225,7 @@ namespace Radar.Tests
             Module.VectorTidy(copy);
 
             ItemVector* empty = Vector();
-            Module.VectorConstruct(copy, (std.d*)empty);
+            Module.VectorConstruct(copy, (std.vector*)empty);
             Assert.Equal(new[] { 0, 0, 0 }, new[] { *(int*)((byte*)copy + 4), *(int*)((byte*)copy + 8), *(int*)((byte*)copy + 12) });
             Free(empty);
             Module.delete(copy);

@@ -105,7 +105,7 @@ namespace Radar
             {
                 // VectorTidy releases the block that the vector points to before delete frees the
                 // 16-byte vector object itself. Reversing the order would read freed memory.
-                Module.VectorTidy((std.d*)m_items);
+                Module.VectorTidy((std.vector*)m_items);
                 Module.delete((void*)m_items);
                 m_items = null;
             }
@@ -120,7 +120,7 @@ namespace Radar
                 try
                 {
                     if (copy != null)
-                        Module.VectorConstruct((std.d*)copy, (std.d*)items);
+                        Module.VectorConstruct((std.vector*)copy, (std.vector*)items);
                     constructed = true;
                 }
                 finally
