@@ -16,7 +16,7 @@ namespace Radar
             InitializeComponent();
             CreateGdiObjects();
             m_hParent = hParent;
-            m_options = new c();
+            m_options = new Options();
         }
 
         private void InitializeComponent()
@@ -152,7 +152,7 @@ namespace Radar
     /// <summary>
     /// The radar's options, one for each option item of the menu, all on at first.
     /// </summary>
-    internal class c
+    internal class Options
     {
         public bool Distance = true;
         public bool View = true;

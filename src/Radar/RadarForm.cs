@@ -33,7 +33,7 @@ namespace Radar
         private unsafe ItemVector* m_items;
 
         //Option
-        c m_options;
+        Options m_options;
 
         //GDI
         private Pen m_penPlayer;
