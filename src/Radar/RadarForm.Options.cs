@@ -23,24 +23,24 @@ namespace Radar
         {
             this.components = new System.ComponentModel.Container();
             this.statusBar = new System.Windows.Forms.StatusBar();
-            this.statusBarPanel1 = new System.Windows.Forms.StatusBarPanel();
-            this.statusBarPanel2 = new System.Windows.Forms.StatusBarPanel();
+            this.statusPanelPosition = new System.Windows.Forms.StatusBarPanel();
+            this.statusPanelVersion = new System.Windows.Forms.StatusBarPanel();
             this.optionsMenu = new System.Windows.Forms.ContextMenu();
-            this.menuItem1 = new System.Windows.Forms.MenuItem("Distance", new EventHandler(this.menuOption_Click));
-            this.menuItem2 = new System.Windows.Forms.MenuItem("View", new EventHandler(this.menuOption_Click));
-            this.menuItem3 = new System.Windows.Forms.MenuItem("Shadow", new EventHandler(this.menuOption_Click));
-            this.menuItem4 = new System.Windows.Forms.MenuItem("Player", new EventHandler(this.menuOption_Click));
-            this.menuItem5 = new System.Windows.Forms.MenuItem("-");
+            this.menuDistance = new System.Windows.Forms.MenuItem("Distance", new EventHandler(this.menuOption_Click));
+            this.menuView = new System.Windows.Forms.MenuItem("View", new EventHandler(this.menuOption_Click));
+            this.menuShadow = new System.Windows.Forms.MenuItem("Shadow", new EventHandler(this.menuOption_Click));
+            this.menuPlayer = new System.Windows.Forms.MenuItem("Player", new EventHandler(this.menuOption_Click));
+            this.menuSeparator = new System.Windows.Forms.MenuItem("-");
             this.menuTransparent = new System.Windows.Forms.MenuItem("Transparent", new EventHandler(this.menuTransparent_Click));
 
-            this.statusBarPanel1.AutoSize = System.Windows.Forms.StatusBarPanelAutoSize.Spring;
-            this.statusBarPanel2.AutoSize = System.Windows.Forms.StatusBarPanelAutoSize.Contents;
-            this.statusBar.Panels.AddRange(new System.Windows.Forms.StatusBarPanel[] { this.statusBarPanel1, this.statusBarPanel2 });
+            this.statusPanelPosition.AutoSize = System.Windows.Forms.StatusBarPanelAutoSize.Spring;
+            this.statusPanelVersion.AutoSize = System.Windows.Forms.StatusBarPanelAutoSize.Contents;
+            this.statusBar.Panels.AddRange(new System.Windows.Forms.StatusBarPanel[] { this.statusPanelPosition, this.statusPanelVersion });
             this.statusBar.ShowPanels = true;
             // Under Mono the status bar would take the form's black BackColor, and its text with it.
             this.statusBar.BackColor = System.Drawing.SystemColors.Control;
             this.optionsMenu.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
-                this.menuItem1, this.menuItem2, this.menuItem3, this.menuItem4, this.menuItem5, this.menuTransparent });
+                this.menuDistance, this.menuView, this.menuShadow, this.menuPlayer, this.menuSeparator, this.menuTransparent });
             this.optionsMenu.Popup += new EventHandler(this.optionsMenu_Popup);
 
             this.ClientSize = new System.Drawing.Size(200, 200 + this.statusBar.Height);
@@ -56,19 +56,19 @@ namespace Radar
 
         private void UpdateOptionMenu()
         {
-            menuItem1.Checked = m_options.Distance;
-            menuItem2.Checked = m_options.View;
-            menuItem3.Checked = m_options.Shadow;
-            menuItem4.Checked = m_options.Player;
+            menuDistance.Checked = m_options.Distance;
+            menuView.Checked = m_options.View;
+            menuShadow.Checked = m_options.Shadow;
+            menuPlayer.Checked = m_options.Player;
         }
 
         private void menuOption_Click(object sender, EventArgs e)
         {
-            if (sender == menuItem1)
+            if (sender == menuDistance)
                 m_options.Distance = !m_options.Distance;
-            else if (sender == menuItem2)
+            else if (sender == menuView)
                 m_options.View = !m_options.View;
-            else if (sender == menuItem3)
+            else if (sender == menuShadow)
                 m_options.Shadow = !m_options.Shadow;
             else
                 m_options.Player = !m_options.Player;

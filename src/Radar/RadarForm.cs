@@ -63,13 +63,13 @@ namespace Radar
         //Controls
         private System.Windows.Forms.StatusBar statusBar;
         private System.Windows.Forms.ContextMenu optionsMenu;
-        private System.Windows.Forms.MenuItem menuItem1;
-        private System.Windows.Forms.MenuItem menuItem2;
-        private System.Windows.Forms.MenuItem menuItem3;
-        private System.Windows.Forms.MenuItem menuItem4;
-        private System.Windows.Forms.StatusBarPanel statusBarPanel1;
-        private System.Windows.Forms.StatusBarPanel statusBarPanel2;
-        private System.Windows.Forms.MenuItem menuItem5;
+        private System.Windows.Forms.MenuItem menuDistance;
+        private System.Windows.Forms.MenuItem menuView;
+        private System.Windows.Forms.MenuItem menuShadow;
+        private System.Windows.Forms.MenuItem menuPlayer;
+        private System.Windows.Forms.StatusBarPanel statusPanelPosition;
+        private System.Windows.Forms.StatusBarPanel statusPanelVersion;
+        private System.Windows.Forms.MenuItem menuSeparator;
         private System.Windows.Forms.MenuItem menuTransparent;
         private System.ComponentModel.Container components;
      
@@ -349,7 +349,7 @@ namespace Radar
             Version version = Assembly.GetExecutingAssembly().GetName().Version;
             // Produces text such as "Ver 1.2.3" from the assembly's major, minor and build
             // numbers.
-            statusBarPanel2.Text = String.Format("Ver {0}.{1}.{2}",
+            statusPanelVersion.Text = String.Format("Ver {0}.{1}.{2}",
                 version.Major.ToString(), version.Minor.ToString(), version.Build.ToString());
 
             Color TransparentColor;
