@@ -180,10 +180,7 @@ internal partial class Module {
     }
 
     public static unsafe RadarItem* UninitializedCopy(std.vector.const_iterator _First, std.vector.const_iterator _Last, RadarItem* _Dest, std.allocator* _Al) {
-        // A default tag value, created here only to be handed on to UninitializedCopyNonscalar
-        // along with the range, destination and std.allocator pointer.
-        std._Nonscalar_ptr_iterator_tag category = default(std._Nonscalar_ptr_iterator_tag);
-        return UninitializedCopyNonscalar(_First, _Last, _Dest, _Al, category);
+        return UninitializedCopyNonscalar(_First, _Last, _Dest, _Al, default(std._Nonscalar_ptr_iterator_tag));
     }
 
     /// <summary>

@@ -140,22 +140,17 @@ namespace Radar
         /// <summary>
         /// Builds the player pen, a 4-pixel khaki line ending in a filled arrow cap 3 wide and 5
         /// high, plus a dark grey distance pen, a white view brush with alpha 30 and the bold
-        /// overlay font. The two colour locals share only their names with the Const fields.
+        /// overlay font.
         /// </summary>
         private void CreateGdiObjects()
         {
-            System.Drawing.Color GradientStartColor, GradientEndColor;
-
-            GradientStartColor = Color.Khaki;
-            m_penPlayer = new Pen(GradientStartColor, 4);
+            m_penPlayer = new Pen(Color.Khaki, 4);
             m_cap = new AdjustableArrowCap(3, 5, true);
             m_penPlayer.CustomEndCap = m_cap;
 
-            GradientEndColor = Color.FromArgb(30, 30, 30);
-            m_penDistance = new Pen(GradientEndColor);
+            m_penDistance = new Pen(Color.FromArgb(30, 30, 30));
 
-            GradientEndColor = Color.FromArgb(30, 255, 255, 255);
-            m_brushView = new SolidBrush(GradientEndColor);
+            m_brushView = new SolidBrush(Color.FromArgb(30, 255, 255, 255));
 
             m_overlayFont = new Font("arial", 8, FontStyle.Bold);
         }
@@ -199,8 +194,7 @@ namespace Radar
 
                 //define drawing area
 
-                Size sz = new Size();
-                sz = size.ToSize();
+                Size sz = size.ToSize();
 
                 // For example, a 300-pixel-wide bitmap and a 60x13 message give a rectangle at
                 // (235, 5) that is 60 by 13.
@@ -219,12 +213,8 @@ namespace Radar
         {
             if (m_overlay)
             {
-                //LONG_PTR --> IntPtr
-                IntPtr c = this.Handle;
-              
                 //HDC --> Graphics
-                System.Drawing.Graphics g;
-                g = System.Drawing.Graphics.FromHwnd(c);
+                System.Drawing.Graphics g = System.Drawing.Graphics.FromHwnd(this.Handle);
 
                 //draw list
                 DrawList(g);
@@ -252,8 +242,6 @@ namespace Radar
             m_overlay = overlay;
             menuTransparent.Checked = m_overlay;
 
-            System.Drawing.Color color;
-
             if (overlay)
             {
                 //save the initial size of the bounds
@@ -261,9 +249,8 @@ namespace Radar
 
                 statusBar.Hide();
                 FormBorderStyle = FormBorderStyle.None;
-                color = Const.TransparentColor;
                 // Matches the BackColor set in Load, so the background pixels become see-through.
-                TransparencyKey = color;
+                TransparencyKey = Const.TransparentColor;
                 Opacity = Const.Opacity;
                 TopMost = true;
 
@@ -279,8 +266,7 @@ namespace Radar
                 FormBorderStyle = FormBorderStyle.FixedToolWindow;
                 statusBar.Show();
 
-                color = Color.Empty;
-                TransparencyKey = color;
+                TransparencyKey = Color.Empty;
                 SetBounds(m_orgBounds.Left, m_orgBounds.Top, m_orgBounds.Width, m_orgBounds.Height);
 
                 FadeWindow(true);
@@ -352,10 +338,7 @@ namespace Radar
             statusPanelVersion.Text = String.Format("Ver {0}.{1}.{2}",
                 version.Major.ToString(), version.Minor.ToString(), version.Build.ToString());
 
-            Color TransparentColor;
-
-            TransparentColor = RadarForm.Const.TransparentColor;
-            this.BackColor = TransparentColor;
+            this.BackColor = Const.TransparentColor;
 
             // InitRadar must run before Draw, because Draw writes into m_bmp.
             InitRadar();
