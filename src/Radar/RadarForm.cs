@@ -106,7 +106,7 @@ namespace Radar
                 // VectorTidy releases the block that the vector points to before delete frees the
                 // 16-byte vector object itself. Reversing the order would read freed memory.
                 Module.VectorTidy((std.vector*)m_items);
-                Module.delete((void*)m_items);
+                Module.delete(m_items);
                 m_items = null;
             }
 
@@ -128,7 +128,7 @@ namespace Radar
                     // If VectorConstruct throws, constructed stays false and the block is freed here.
                     // m_items was already set to null above, so no freed pointer is kept.
                     if (!constructed)
-                        Module.delete((void*)copy);
+                        Module.delete(copy);
                 }
                 m_items = copy;
             }
